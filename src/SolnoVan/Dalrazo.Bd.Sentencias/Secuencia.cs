@@ -1,0 +1,22 @@
+using System.Reflection.Emit;
+
+namespace Dalrazo.Bd.Sentencias
+{
+    internal class Secuencia : ISentencia
+    {
+        private ISentencia primera;
+        private ISentencia segunda;
+
+        public Secuencia(ISentencia p_primera, ISentencia p_segunda)
+        {
+            primera = p_primera;
+            segunda = p_segunda;
+        }
+
+        public void Generar(ILGenerator p_codigo)
+        {
+            primera.Generar(p_codigo);
+            segunda.Generar(p_codigo);
+        }
+    }
+}
