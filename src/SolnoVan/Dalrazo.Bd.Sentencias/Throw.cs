@@ -14,7 +14,8 @@ namespace Dalrazo.Bd.Sentencias
 
         public void Generar(ILGenerator p_codigo)
         {
-            p_codigo.Emit(OpCodes.Throw, excepcion);
+            p_codigo.Emit(OpCodes.Newobj, excepcion.GetConstructor(Type.EmptyTypes));
+            p_codigo.Emit(OpCodes.Throw);
         }
     }
 }

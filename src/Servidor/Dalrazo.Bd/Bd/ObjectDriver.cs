@@ -127,7 +127,7 @@ namespace Dalrazo.Bd
 			var nombreEnsamblado = new System.Reflection.AssemblyName();
 			nombreEnsamblado.Name = p_nombre;
 			nombreEnsamblado.Version = new System.Version(1, 0, 0, 0);
-			this.builder = dominio.DefineDynamicAssembly(nombreEnsamblado, p_acceso);
+			this.builder = AssemblyBuilder.DefineDynamicAssembly(nombreEnsamblado, p_acceso);
 			this.nombre = p_nombre;
 			this.acceso = p_acceso;
 			this.modulos = new List<Modulo>();

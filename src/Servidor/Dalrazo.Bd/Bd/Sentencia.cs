@@ -108,16 +108,16 @@ namespace Dalrazo.Bd.Sentencias
 			p_codigo.Emit(OpCodes.Ceq);
 			p_codigo.Emit(OpCodes.Brfalse_S, nulo);
 			p_codigo.Emit(OpCodes.Pop);
-			var valorNulable = p_codigo.DeclareLocal(typeof(T));
+			var valorNulable = p_codigo.DeclareLocal(typeof(T?));
 			p_codigo.Emit(OpCodes.Ldloca, valorNulable);
-			p_codigo.Emit(OpCodes.Initobj, typeof(T));
+			p_codigo.Emit(OpCodes.Initobj, typeof(T?));
 			p_codigo.Emit(OpCodes.Ldloc, valorNulable);
 			p_codigo.Emit(OpCodes.Br_S, fin);
 			p_codigo.MarkLabel(nulo);
 			p_codigo.Emit(OpCodes.Call, this.metodo);
-			p_codigo.MarkLabel(fin);
 			// Conversión a variable tipo Nullable<T>.
 			p_codigo.Emit(OpCodes.Newobj, typeof(Nullable<>).MakeGenericType(typeof(T)).GetConstructor(new[] { typeof(T) }));
+			p_codigo.MarkLabel(fin);
 		}
 	}
 	internal class Si
