@@ -6,10 +6,65 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Threading;
 using Dalrazo.Bd.Expresiones;
+using Dalrazo.Bd.Msdaora.Descriptores;
+using Dalrazo.Bd.OleDb;
+using Dalrazo.Bd.OleDb.Descriptores;
 using Dalrazo.Bd.Sentencias;
 using Dalrazo.Linq2;
 namespace Dalrazo.Bd
 {
+	public class ObjectDriver
+	{
+		//// Atributos
+		private Func<Type, Delegate> factoria;
+		private Func<Type, Delegate> factoriaSql;
+		public ObjectDriver(string p_tipoConexion) {
+			var tipos = new Dictionary<Type, IDescriptorTipo>();
+			tipos.Add(typeof(bool), new DescriptorBoolean());
+			tipos.Add(typeof(bool?), new DescriptorBooleanNulable());
+			tipos.Add(typeof(DateTime), new DescriptorDateTime());
+			tipos.Add(typeof(DateTime?), new DescriptorDateTimeNulable());
+			tipos.Add(typeof(decimal), new DescriptorDecimal());
+			tipos.Add(typeof(decimal?), new DescriptorDecimalNulable());
+			tipos.Add(typeof(double), new DescriptorDouble());
+			tipos.Add(typeof(double?), new DescriptorDoubleNulable());
+			tipos.Add(typeof(short), new DescriptorInt16());
+			tipos.Add(typeof(short?), new DescriptorInt16Nulable());
+			tipos.Add(typeof(int), new DescriptorInt32());
+			tipos.Add(typeof(int?), new DescriptorInt32Nulable());
+			tipos.Add(typeof(long), new DescriptorInt64());
+			tipos.Add(typeof(long?), new DescriptorInt64Nulable());
+			tipos.Add(typeof(float), new DescriptorSingle());
+			tipos.Add(typeof(float?), new DescriptorSingleNulable());
+			tipos.Add(typeof(ushort), new DescriptorUInt16());
+			tipos.Add(typeof(ushort?), new DescriptorUInt16Nulable());
+			tipos.Add(typeof(uint), new DescriptorUInt32());
+			tipos.Add(typeof(uint?), new DescriptorUInt32Nulable());
+			tipos.Add(typeof(ulong), new DescriptorUInt64());
+			tipos.Add(typeof(ulong?), new DescriptorUInt64Nulable());
+			if (p_tipoConexion.IndexOf("MSDAORA", StringComparison.OrdinalIgnoreCase) >= 0)
+				tipos.Add(typeof(string), new DescriptorMsdaoraString());
+			else
+				tipos.Add(typeof(string), new DescriptorString());
+			this.factoria = FactoriaMetodosOleDb.CrearFactoria(tipos, p_tipoConexion);
+			this.factoriaSql = FactoriaMetodosOleDb.CrearFactoriaSql(tipos, p_tipoConexion);
+		}
+		//// Funciones públicas
+		public T Crear<T>() { // Delegado que llama a un procedimiento almacenado.
+			return (T)(object)this.Generar(this.factoria, typeof(T));
+		}
+		public T CrearSql<T>() { // Delegado que ejecuta el SQL que recibe.
+			return (T)(object)this.Generar(this.factoriaSql, typeof(T));
+		}
+		//// Funciones privadas
+		private Delegate Generar(Func<Type, Delegate> p_factoria, Type p_tipoDelegado) {
+			try {
+				return p_factoria(p_tipoDelegado);
+			} catch (Exception e) {
+				throw new DalrazoException(e.Message, p_tipoDelegado.Name, e);
+			}
+		}
+	}
 	internal class FachadaICustomAttributeProvider
 		:IDecorable
 	{
