@@ -37,7 +37,7 @@ namespace Dalrazo.Bd.Tests
 			"CREATE TABLE tipos (b TINYINT(1), f DATETIME, d DECIMAL(12, 3), r DOUBLE, s SMALLINT, i INT, l BIGINT, g FLOAT, us SMALLINT UNSIGNED, ui INT UNSIGNED, ul BIGINT UNSIGNED, t VARCHAR(20))",
 			"INSERT INTO tipos VALUES (1, '2001-02-03 04:05:06', 1234.567, 0.25, -7, 123456, 9000000000, 1.5, 65000, 4000000000, 18000000000000000000, 'texto')",
 			"DROP PROCEDURE IF EXISTS LeerTipos",
-			"CREATE PROCEDURE LeerTipos() BEGIN UPDATE contador SET n = n + 1; SELECT b, f, d, r, s, i, l, g, us, ui, ul, t, n FROM tipos, contador; END",
+			"CREATE PROCEDURE LeerTipos(IN p_incremento INT) BEGIN UPDATE contador SET n = n + p_incremento; SELECT b, f, d, r, s, i, l, g, us, ui, ul, t, n FROM tipos, contador; END",
 		};
 
 		public static MySqlConnection Abrir()

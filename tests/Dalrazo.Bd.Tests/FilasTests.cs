@@ -36,7 +36,7 @@ namespace Dalrazo.Bd.Tests
 		int Valor { get; }
 	}
 
-	public delegate IEnumerable<ITipos> LeerTipos(IDbTransaction p_transaccion);
+	public delegate IEnumerable<ITipos> LeerTipos(IDbTransaction p_transaccion, int p_incremento);
 
 	public delegate IEnumerable<INulos> ConsultarNulos(IDbTransaction p_transaccion, string p_sql);
 
@@ -57,7 +57,7 @@ namespace Dalrazo.Bd.Tests
 			using (var conexion = BaseDeDatos.Abrir())
 			using (var transaccion = conexion.BeginTransaction())
 			{
-				var filas = leerTipos(transaccion);
+				var filas = leerTipos(transaccion, 1);
 				var fila = filas.Single();
 				Assert.True(fila.B);
 				Assert.Equal(new DateTime(2001, 2, 3, 4, 5, 6), fila.F);

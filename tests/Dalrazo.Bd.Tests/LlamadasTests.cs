@@ -16,6 +16,12 @@ namespace Dalrazo.Bd.Tests
 
 	public delegate int? Longitud(IDbTransaction p_transaccion, string p_texto);
 
+	[Nombre("longitud")]
+	public delegate int? LongitudAcotada(IDbTransaction p_transaccion, [VARCHAR2(40)] string p_texto);
+
+	[Nombre("sumar_ent")]
+	public delegate int SumarAcotado(IDbTransaction p_transaccion, [NUMBER(4)] int p_a, [NUMBER(4)] int p_b);
+
 	public interface ITexto
 	{
 		string Texto { get; }
@@ -73,6 +79,17 @@ namespace Dalrazo.Bd.Tests
 				copiar(transaccion, 0, out copia, out fecha);
 				Assert.Equal(0, copia);
 				Assert.Equal(new DateTime(2024, 2, 29, 10, 20, 30), fecha);
+			}
+		}
+
+		[Fact]
+		public void ParametrosConAtributoDeTamanoLleganALaRutina()
+		{
+			using (var conexion = BaseDeDatos.Abrir())
+			using (var transaccion = conexion.BeginTransaction())
+			{
+				Assert.Equal(4, this.driver.Crear<LongitudAcotada>()(transaccion, "hola"));
+				Assert.Equal(5, this.driver.Crear<SumarAcotado>()(transaccion, 2, 3));
 			}
 		}
 
