@@ -19,5 +19,16 @@ namespace Dalrazo.Bd.Tests
 			Assert.Equal(1, comando.Parameters[1].Value);
 			Assert.Equal(2, comando.Parameters[2].Value);
 		}
+
+		[Fact]
+		public void ArrobasSinParametroQuedanEnElTexto()
+		{
+			var comando = new MySqlCommand("SELECT @@a, @@version, @x, @a");
+			comando.Parameters.AddWithValue("a", 1);
+			comando.ConvertNamedParametersToPositionalParameters();
+			Assert.Equal("SELECT @@a, @@version, @x, ?", comando.CommandText);
+			Assert.Equal(1, comando.Parameters.Count);
+			Assert.Equal(1, comando.Parameters[0].Value);
+		}
 	}
 }

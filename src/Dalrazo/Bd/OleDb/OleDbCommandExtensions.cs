@@ -11,7 +11,7 @@ namespace Dalrazo.Bd.OleDb
         public static void ConvertNamedParametersToPositionalParameters(this IDbCommand command)
         {
             var newParameters = new List<IDbDataParameter>();
-            command.CommandText = Regex.Replace(command.CommandText, @"(@\w*)", delegate(Match match)
+            command.CommandText = Regex.Replace(command.CommandText, @"(@@?\w*)", delegate(Match match)
             {
                 var originalParameter = command.Parameters.OfType<IDbDataParameter>().FirstOrDefault(a => "@" + a.ParameterName == match.Groups[1].Value);
                 if (originalParameter != null)
@@ -26,8 +26,9 @@ namespace Dalrazo.Bd.OleDb
                     newParameter.Precision = originalParameter.Precision;
                     newParameter.Value = originalParameter.Value;
                     newParameters.Add(newParameter);
+                    return "?";
                 }
-                return "?";
+                return match.Value;
             });
 
             command.Parameters.Clear();
