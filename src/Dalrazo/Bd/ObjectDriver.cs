@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Threading;
@@ -10,7 +11,6 @@ using Dalrazo.Bd.Msdaora.Descriptores;
 using Dalrazo.Bd.OleDb;
 using Dalrazo.Bd.OleDb.Descriptores;
 using Dalrazo.Bd.Sentencias;
-using Dalrazo.Linq2;
 namespace Dalrazo.Bd
 {
 	public class ObjectDriver

@@ -1,7 +1,7 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
-using Dalrazo.Linq2;
 
 namespace Dalrazo.Bd.Expresiones
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Data;
-using Dalrazo.Linq2;
+using System.Linq;
 
 namespace Dalrazo.Bd.OleDb
 {

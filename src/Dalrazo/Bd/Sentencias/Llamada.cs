@@ -1,8 +1,8 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using Dalrazo.Bd.Expresiones;
-using Dalrazo.Linq2;
 
 namespace Dalrazo.Bd.Sentencias
 {

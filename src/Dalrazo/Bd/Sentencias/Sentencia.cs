@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using Dalrazo.Bd.Expresiones;
-using Dalrazo.Linq2;
 namespace Dalrazo.Bd.Sentencias
 {
 	internal static class Sentencia
