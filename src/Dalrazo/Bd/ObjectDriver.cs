@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Threading;
 using Dalrazo.Bd.Expresiones;
 using Dalrazo.Bd.Msdaora.Descriptores;
 using Dalrazo.Bd.OleDb;
@@ -105,7 +104,7 @@ namespace Dalrazo.Bd
 	}
 	internal class Constructor
 	{
-		public System.Reflection.Emit.ConstructorBuilder builder;
+		public ConstructorBuilder builder;
 		private MethodAttributes atributos;
 		private CallingConventions convencionLlamada;
 		
@@ -118,9 +117,9 @@ namespace Dalrazo.Bd
 			get;
 			private set;
 		}
-		private Func<Dalrazo.Bd.Expresiones.This, Dalrazo.Bd.Sentencias.ISentencia> cuerpo;
+		private Func<This, ISentencia> cuerpo;
 
-		public Constructor(MethodAttributes p_atributos, CallingConventions p_convencionLlamada, Type p_resultado, Type[] p_parametros, Func<Dalrazo.Bd.Expresiones.This, Dalrazo.Bd.Sentencias.ISentencia> p_cuerpo) {
+		public Constructor(MethodAttributes p_atributos, CallingConventions p_convencionLlamada, Type p_resultado, Type[] p_parametros, Func<This, ISentencia> p_cuerpo) {
 			// Inicializar atributos.
 			this.atributos = p_atributos;
 			this.convencionLlamada = p_convencionLlamada;
@@ -132,7 +131,7 @@ namespace Dalrazo.Bd
 		public ConstructorBuilder Generar(TypeBuilder p_tipo) {
 			this.builder = p_tipo.DefineConstructor(this.atributos, this.convencionLlamada, this.Parametros);
 			var codigo = this.builder.GetILGenerator();
-			var thiz = Dalrazo.Bd.Expresiones.Expresion.This(p_tipo);
+			var thiz = Expresion.This(p_tipo);
 			this.cuerpo(thiz).Generar(codigo);
 			return this.builder;
 		}
@@ -140,20 +139,18 @@ namespace Dalrazo.Bd
 	internal static class DescriptorTipo
 	{
 		public static ISentencia InicializacionParametroBd(this IDescriptorTipo p_descriptor, Variable p_parametroBd, ICustomAttributeProvider p_atributos) {
-			var fachada = new FachadaICustomAttributeProvider(p_atributos);
-			var resultado = p_descriptor.InicializacionParametroBd(p_parametroBd, fachada);
-			return resultado;
+			return p_descriptor.InicializacionParametroBd(p_parametroBd, new FachadaICustomAttributeProvider(p_atributos));
 		}
 	}
 	internal class DescriptorTipoNumerico
 	{
-		public static Dalrazo.Bd.Sentencias.ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable, DbType p_dbType) {
-			var resultado = Dalrazo.Bd.Sentencias.Sentencia.Asignacion(Dalrazo.Bd.Expresiones.Expresion.Propiedad(p_parametroBd, "DbType", typeof(IDataParameter)), Expresion.Entero((int)p_dbType));
+		public static ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable, DbType p_dbType) {
+			var resultado = Sentencia.Asignacion(Expresion.Propiedad(p_parametroBd, "DbType", typeof(IDataParameter)), Expresion.Entero((int)p_dbType));
 			var size = p_decorable.ObtenerAtributo<SizeAttribute>();
 			if (size != null) {
 				resultado = resultado.Luego(
-					Dalrazo.Bd.Sentencias.Sentencia.Asignacion(Dalrazo.Bd.Expresiones.Expresion.Propiedad(p_parametroBd, "Precision", typeof(IDbDataParameter)), Expresion.Entero(size.NumericPrecision)))
-					.Luego(Dalrazo.Bd.Sentencias.Sentencia.Asignacion(Dalrazo.Bd.Expresiones.Expresion.Propiedad(p_parametroBd, "Scale", typeof(IDbDataParameter)), Expresion.Entero(size.NumericScale))
+					Sentencia.Asignacion(Expresion.Propiedad(p_parametroBd, "Precision", typeof(IDbDataParameter)), Expresion.Entero(size.NumericPrecision)))
+					.Luego(Sentencia.Asignacion(Expresion.Propiedad(p_parametroBd, "Scale", typeof(IDbDataParameter)), Expresion.Entero(size.NumericScale))
 				);
 			}
 			return resultado;
@@ -163,8 +160,7 @@ namespace Dalrazo.Bd
 		where T : struct
 	{
 		public static IExpresion Convertir(IExpresion p_valorBd, MethodInfo p_metodoConversion) {
-			var resultado = new ValorBdANullable<T>(p_valorBd, p_metodoConversion);
-			return resultado;
+			return new ValorBdANullable<T>(p_valorBd, p_metodoConversion);
 		}
 		public static IExpresion ConvertirBd(IDireccionable p_valor) {
 			return new ValorNullableABd<T>(p_valor);
@@ -178,10 +174,9 @@ namespace Dalrazo.Bd
 		private AssemblyBuilderAccess acceso;
 		private List<Modulo> modulos;
 		public Ensamblado(string p_nombre, AssemblyBuilderAccess p_acceso) {
-			var dominio = Thread.GetDomain();
-			var nombreEnsamblado = new System.Reflection.AssemblyName();
+			var nombreEnsamblado = new AssemblyName();
 			nombreEnsamblado.Name = p_nombre;
-			nombreEnsamblado.Version = new System.Version(1, 0, 0, 0);
+			nombreEnsamblado.Version = new Version(1, 0, 0, 0);
 			this.builder = AssemblyBuilder.DefineDynamicAssembly(nombreEnsamblado, p_acceso);
 			this.nombre = p_nombre;
 			this.acceso = p_acceso;
@@ -238,8 +233,7 @@ namespace Dalrazo.Bd
 			return builder;
 		}
 		public Delegate GenerarDelegado(Type p_tipo) {
-			var delegado = this.Generar().CreateDelegate(p_tipo);
-			return delegado;
+			return this.Generar().CreateDelegate(p_tipo);
 		}
 	}
 	internal class Metodo
@@ -269,7 +263,7 @@ namespace Dalrazo.Bd
 		public MethodBuilder Generar(TypeBuilder p_tipo) {
 			var builder = p_tipo.DefineMethod(this.nombre, this.atributos, this.Resultado, this.Parametros);
 			var codigo = builder.GetILGenerator();
-			var thiz = Dalrazo.Bd.Expresiones.Expresion.This(p_tipo);
+			var thiz = Expresion.This(p_tipo);
 			this.cuerpo(thiz).Generar(codigo);
 			return builder;
 		}

@@ -43,7 +43,7 @@ namespace Dalrazo.Bd.Expresiones
 
 		public static IExpresion Llamada(string p_nombre, Type p_tipo, params IExpresion[] p_parametros)
 		{
-			return Llamada((IExpresion)null, p_nombre, p_tipo, p_parametros);
+			return Llamada(null, p_nombre, p_tipo, p_parametros);
 		}
 
 		public static IExpresion Llamada(IExpresion p_receptor, string p_nombre, Type p_tipo, params IExpresion[] p_parametros)

@@ -17,8 +17,7 @@ namespace Dalrazo.Bd.Sentencias
 		}
 		public static Catch Catch<TExcepcion>(Func<Excepcion, ISentencia> p_cuerpo) {
 			var excepcion = new Excepcion(typeof(TExcepcion));
-			var sentencia = p_cuerpo(excepcion);
-			return new Catch(excepcion, sentencia);
+			return new Catch(excepcion, p_cuerpo(excepcion));
 		}
 		public static ConvertirValorBd<T> ConvertirValorBd<T>(IExpresion p_valor, MethodInfo p_metodo)
 			where T : struct {
@@ -52,11 +51,10 @@ namespace Dalrazo.Bd.Sentencias
 			return new Secuencia(p_primera, p_segunda);
 		}
 		public static ISentencia Luego(this ISentencia p_primera, IEnumerable<ISentencia> p_continuacion) {
-			var resultado = Enumerable.Empty<ISentencia>()
+			return Enumerable.Empty<ISentencia>()
 				.DefaultIfEmpty(p_primera)
 				.Concat(p_continuacion)
 				.Aggregate((a, b) => a.Luego(b));
-			return resultado;
 		}
 		public static ISentencia LuegoSi(this ISentencia p_primera, bool p_condicion, Func<ISentencia> p_segunda) {
 			if (p_condicion)
@@ -71,8 +69,7 @@ namespace Dalrazo.Bd.Sentencias
 			return new Try(p_cuerpo);
 		}
 		public static Try Try(ISentencia p_cuerpo, params Catch[] p_bloquesCatch) {
-			var cuerpo = p_cuerpo.Luego(p_bloquesCatch);
-			return new Try(cuerpo);
+			return new Try(p_cuerpo.Luego(p_bloquesCatch));
 		}
 	}
 	internal class Catch
