@@ -36,9 +36,7 @@ namespace Dalrazo.Bd.OleDb
 			else
 				v_metodoDinamico = CrearMetodoNonQuery(p_tipos, v_nombreFuncion, v_especificacionMetodo, v_parametros);
 
-			var v_delegado = v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
-
-			return v_delegado;
+			return v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
 		}
 
 		public static Func<Type, Delegate> CrearFactoriaSql(IDictionary<Type, IDescriptorTipo> p_tipos, string p_tipoConexion)
@@ -58,18 +56,14 @@ namespace Dalrazo.Bd.OleDb
 			else
 				throw new NotSupportedException();
 
-			var v_delegado = v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
-
-			return v_delegado;
+			return v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
 		}
 
 		private static IDescriptorTipo ObtenerDescriptor(IDictionary<Type, IDescriptorTipo> p_tipos, Type p_tipo)
 		{
 			if (p_tipo.IsByRef)
 				p_tipo = p_tipo.GetElementType();
-			var v_descriptorParametro = p_tipos[p_tipo];
-
-			return v_descriptorParametro;
+			return p_tipos[p_tipo];
 		}
 
 		private static MetodoDinamico CrearMetodoEnumerable(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoDelegado, MethodInfo p_especificacionMetodo, Type p_tipoResultado, ParameterInfo[] p_parametros)
@@ -121,7 +115,7 @@ namespace Dalrazo.Bd.OleDb
 
 			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName, v_tipoCurrent, Type.EmptyTypes, p_this => Sentencia.Return(Expr.Campo(p_this, v_current))).Sobrecarga(v_tipoInterfazEnumerador.GetProperty("Current").GetGetMethod())));
 
-			CrearMetodo__IEnumerator_MoveNext(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader);
+			CrearMetodoMoveNext(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader);
 
 			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(IEnumerator), Type.EmptyTypes, p_this => Sentencia.Throw(typeof(NotSupportedException)).Luego(Sentencia.Return())));
 
@@ -130,7 +124,7 @@ namespace Dalrazo.Bd.OleDb
 			v_enumerador.Insertar(new Metodo("Dispose", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(void), Type.EmptyTypes, p_this => Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(Sentencia.Si(Expr.No(Expr.Igual(Expr.Campo(p_this, v_dataReader), Expr.Nulo)), Sentencia.Luego(Sentencia.Llamada(Expr.Campo(p_this, v_dataReader), "Dispose", typeof(IDisposable)), Sentencia.Asignacion(Expr.Campo(p_this, v_dataReader), Expr.Nulo))), Sentencia.Si(Expr.No(Expr.Igual(Expr.Campo(p_this, v_comando), Expr.Nulo)), Sentencia.Luego(Sentencia.Llamada(Expr.Campo(p_this, v_comando), "Dispose", typeof(IDisposable)), Sentencia.Asignacion(Expr.Campo(p_this, v_comando), Expr.Nulo)))), Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Texto($"<<< {p_nombreFuncion}()"))), Sentencia.Return())));
 		}
 
-		private static void CrearMetodo__IEnumerator_MoveNext(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoResultado, ParameterInfo[] p_parametros, Type p_tipoElemento, Tipo p_enumerador, Campo[] p_campos, Campo p_estado, Campo p_current, Campo p_comando, Campo p_dataReader)
+		private static void CrearMetodoMoveNext(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoResultado, ParameterInfo[] p_parametros, Type p_tipoElemento, Tipo p_enumerador, Campo[] p_campos, Campo p_estado, Campo p_current, Campo p_comando, Campo p_dataReader)
 		{
 			var v_comando = new Variable(typeof(IDbCommand));
 			var v_transaccion = new Variable(typeof(IDbTransaction));
@@ -146,7 +140,7 @@ namespace Dalrazo.Bd.OleDb
 				ParametroBd = new Variable(typeof(IDataParameter)),
 				Descriptor = ObtenerDescriptor(p_tipos, p_parametro.ParameterType)
 			}).ToArray();
-			var v_propiedades_ = v_propiedades.Select((p_propiedad, p_indice) => new
+			var v_columnas = v_propiedades.Select((p_propiedad, p_indice) => new
 			{
 				Descriptor = ObtenerDescriptor(p_tipos, p_propiedad.PropertyType),
 				Posicion = p_indice
@@ -166,7 +160,7 @@ namespace Dalrazo.Bd.OleDb
 					.Luego(p_parametro.Descriptor.InicializacionParametroBd(p_parametro.ParametroBd, p_parametro.Parametro))
 					.Luego(Sentencia.Asignacion(Expr.Propiedad(p_parametro.ParametroBd, "Value", typeof(IDataParameter)), p_parametro.Descriptor.ComoValorBd(Expr.Campo(p_this, p_parametro.Campo))))))
 				.Luego(Sentencia.Asignacion(Expr.Campo(p_this, p_comando), v_comando))
-				.LuegoSi(p_parametros.Skip(1).Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto($">>> {p_nombreFuncion}({p_parametros.Skip(1).Select((p_parametro, p_indice) => p_parametro.IsDefined(typeof(OutAttribute), false) ? p_parametro.Name : string.Format(ObtenerDescriptor(p_tipos, p_parametro.ParameterType).FormatoLiteral, "{" + (p_indice) + "}")).Aggregate((a, b) => a + ", " + b)})"), Expr.Array<object>(p_campos.Skip(1).Select(p_campo => Expr.ComoReferencia(Expr.Campo(p_this, p_campo))).ToArray()))))
+				.LuegoSi(p_parametros.Skip(1).Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto($">>> {p_nombreFuncion}({p_parametros.Skip(1).Select((p_parametro, p_indice) => p_parametro.IsDefined(typeof(OutAttribute), false) ? p_parametro.Name : string.Format(ObtenerDescriptor(p_tipos, p_parametro.ParameterType).FormatoLiteral, "{" + p_indice + "}")).Aggregate((a, b) => a + ", " + b)})"), Expr.Array<object>(p_campos.Skip(1).Select(p_campo => Expr.ComoReferencia(Expr.Campo(p_this, p_campo))).ToArray()))))
 				.LuegoSi(!p_parametros.Skip(1).Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Texto($">>> {p_nombreFuncion}()")))
 				.Luego(Sentencia.Asignacion(v_dataReader, Expr.Llamada(v_comando, "ExecuteReader", typeof(IDbCommand))))
 				.Luego(Sentencia.Asignacion(Expr.Campo(p_this, p_dataReader), v_dataReader))
@@ -179,10 +173,10 @@ namespace Dalrazo.Bd.OleDb
 				)
 				.Luego(Sentencia.Asignacion(v_resultado, Expr.Llamada(Expr.Campo(p_this, p_dataReader), "Read", typeof(IDataReader))))
 				.Luego(Sentencia.Si(Expr.No(v_resultado), Sentencia.Return(Expr.Entero(0))))
-				.Luego(Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto("    " + v_propiedades.Select((p_propiedad, p_indice) => "{" + (p_indice) + "}").Aggregate((a, b) => a + "\t" + b)),
+				.Luego(Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto("    " + v_propiedades.Select((p_propiedad, p_indice) => "{" + p_indice + "}").Aggregate((a, b) => a + "\t" + b)),
 					Expr.Array<object>(v_propiedades.Select((p_propiedad, p_indice) => Expr.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expr.Entero(p_indice))).ToArray())
 				)))
-				.Luego(Sentencia.Asignacion(Expr.Campo(p_this, p_current), Expr.Instancia(p_tipoElemento, v_propiedades_.Select(p_propiedad => Expr.ComoValorNet(Expr.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expr.Entero(p_propiedad.Posicion)), p_propiedad.Descriptor)).ToArray())))
+				.Luego(Sentencia.Asignacion(Expr.Campo(p_this, p_current), Expr.Instancia(p_tipoElemento, v_columnas.Select(p_propiedad => Expr.ComoValorNet(Expr.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expr.Entero(p_propiedad.Posicion)), p_propiedad.Descriptor)).ToArray())))
 				.Luego(Sentencia.Return(Expr.Entero(1)))
 			));
 		}
@@ -252,7 +246,7 @@ namespace Dalrazo.Bd.OleDb
 
             v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName, v_tipoCurrent, Type.EmptyTypes, p_this => Sentencia.Return(Expr.Campo(p_this, v_current))).Sobrecarga(v_tipoInterfazEnumerador.GetProperty("Current").GetGetMethod())));
 
-            CrearMetodo__IEnumerator_MoveNextSql(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader);
+            CrearMetodoMoveNextSql(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader);
 
 			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(IEnumerator), Type.EmptyTypes, p_this => Sentencia.Throw(typeof(NotSupportedException)).Luego(Sentencia.Return())));
 
@@ -261,7 +255,7 @@ namespace Dalrazo.Bd.OleDb
 			v_enumerador.Insertar(new Metodo("Dispose", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(void), Type.EmptyTypes, p_this => Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(Sentencia.Si(Expr.No(Expr.Igual(Expr.Campo(p_this, v_dataReader), Expr.Nulo)), Sentencia.Luego(Sentencia.Llamada(Expr.Campo(p_this, v_dataReader), "Dispose", typeof(IDisposable)), Sentencia.Asignacion(Expr.Campo(p_this, v_dataReader), Expr.Nulo))), Sentencia.Si(Expr.No(Expr.Igual(Expr.Campo(p_this, v_comando), Expr.Nulo)), Sentencia.Luego(Sentencia.Llamada(Expr.Campo(p_this, v_comando), "Dispose", typeof(IDisposable)), Sentencia.Asignacion(Expr.Campo(p_this, v_comando), Expr.Nulo)))), Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Texto($"<<< {p_nombreFuncion}()"))), Sentencia.Return())));
 		}
 
-		private static void CrearMetodo__IEnumerator_MoveNextSql(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoResultado, ParameterInfo[] p_parametros, Type p_tipoElemento, Tipo p_enumerador, Campo[] p_campos, Campo p_estado, Campo p_current, Campo p_comando, Campo p_dataReader)
+		private static void CrearMetodoMoveNextSql(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoResultado, ParameterInfo[] p_parametros, Type p_tipoElemento, Tipo p_enumerador, Campo[] p_campos, Campo p_estado, Campo p_current, Campo p_comando, Campo p_dataReader)
 		{
 			var v_comando = new Variable(typeof(IDbCommand));
 			var v_transaccion = new Variable(typeof(IDbTransaction));
@@ -278,7 +272,7 @@ namespace Dalrazo.Bd.OleDb
 				ParametroBd = new Variable(typeof(IDataParameter)),
 				Descriptor = ObtenerDescriptor(p_tipos, p_parametro.ParameterType)
 			}).ToArray();
-			var v_propiedades_ = v_propiedades.Select((p_propiedad, p_indice) => new
+			var v_columnas = v_propiedades.Select((p_propiedad, p_indice) => new
 			{
 				Descriptor = ObtenerDescriptor(p_tipos, p_propiedad.PropertyType),
 				Posicion = p_indice
@@ -301,7 +295,7 @@ namespace Dalrazo.Bd.OleDb
 					.Luego(Sentencia.Asignacion(Expr.Propiedad(p_parametro.ParametroBd, "Value", typeof(IDataParameter)), p_parametro.Descriptor.ComoValorBd(Expr.Campo(p_this, p_parametro.Campo))))))
 				.Luego(Sentencia.Llamada("ConvertNamedParametersToPositionalParameters", typeof(OleDbCommandExtensions), v_comando))
 				.Luego(Sentencia.Asignacion(Expr.Campo(p_this, p_comando), v_comando))
-				.LuegoSi(p_parametros.Skip(1).Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto($">>> {p_nombreFuncion}({p_parametros.Skip(1).Select((p_parametro, p_indice) => p_parametro.IsDefined(typeof(OutAttribute), false) ? p_parametro.Name : string.Format(ObtenerDescriptor(p_tipos, p_parametro.ParameterType).FormatoLiteral, "{" + (p_indice) + "}")).Aggregate((a, b) => a + ", " + b)})"), Expr.Array<object>(p_campos.Skip(1).Select(p_campo => Expr.ComoReferencia(Expr.Campo(p_this, p_campo))).ToArray()))))
+				.LuegoSi(p_parametros.Skip(1).Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto($">>> {p_nombreFuncion}({p_parametros.Skip(1).Select((p_parametro, p_indice) => p_parametro.IsDefined(typeof(OutAttribute), false) ? p_parametro.Name : string.Format(ObtenerDescriptor(p_tipos, p_parametro.ParameterType).FormatoLiteral, "{" + p_indice + "}")).Aggregate((a, b) => a + ", " + b)})"), Expr.Array<object>(p_campos.Skip(1).Select(p_campo => Expr.ComoReferencia(Expr.Campo(p_this, p_campo))).ToArray()))))
 				.LuegoSi(!p_parametros.Skip(1).Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Texto($">>> {p_nombreFuncion}()")))
 				.Luego(Sentencia.Asignacion(v_dataReader, Expr.Llamada(v_comando, "ExecuteReader", typeof(IDbCommand))))
 				.Luego(Sentencia.Asignacion(Expr.Campo(p_this, p_dataReader), v_dataReader))
@@ -317,7 +311,7 @@ namespace Dalrazo.Bd.OleDb
 				.Luego(Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto("    " + v_propiedades.Select((p_propiedad, p_indice) => "{" + p_indice + "}").Aggregate((a, b) => a + "\t" + b)),
 					Expr.Array<object>(v_propiedades.Select((p_propiedad, p_indice) => Expr.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expr.Entero(p_indice))).ToArray())
 				)))
-				.Luego(Sentencia.Asignacion(Expr.Campo(p_this, p_current), Expr.Instancia(p_tipoElemento, v_propiedades_.Select(p_propiedad => Expr.ComoValorNet(Expr.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expr.Entero(p_propiedad.Posicion)), p_propiedad.Descriptor)).ToArray())))
+				.Luego(Sentencia.Asignacion(Expr.Campo(p_this, p_current), Expr.Instancia(p_tipoElemento, v_columnas.Select(p_propiedad => Expr.ComoValorNet(Expr.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expr.Entero(p_propiedad.Posicion)), p_propiedad.Descriptor)).ToArray())))
 				.Luego(Sentencia.Return(Expr.Entero(1)))
 			));
 		}
@@ -346,7 +340,7 @@ namespace Dalrazo.Bd.OleDb
 			var v_coleccionParametros = new Variable(typeof(IDataParameterCollection));
 			var v_crono = new Variable(typeof(Stopwatch));
 
-			var v_metodoDinamico = new MetodoDinamico(p_metodo, p_this => Sentencia.Nop()
+			return new MetodoDinamico(p_metodo, p_this => Sentencia.Nop()
 				.LuegoSi(v_parametros.Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto($">>> {p_nombreFuncion}({v_parametros.Select((p_parametro, p_indice) => p_parametro.Parametro.Direccion == Direccion.Salida ? p_parametro.Parametro.Nombre : string.Format(p_parametro.Descriptor.FormatoLiteral, "{" + p_indice + "}")).Aggregate((a, b) => a + ", " + b)})"), Expr.Array<object>(v_parametros.Select(p_parametro => p_parametro.Descriptor.ComoValorBd(p_parametro.Parametro)).ToArray()))))
 				.LuegoSi(!v_parametros.Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Texto($">>> {p_nombreFuncion}()")))
 				.Luego(Sentencia.Asignacion(v_crono, Expr.Llamada("StartNew", typeof(Stopwatch))))
@@ -379,8 +373,6 @@ namespace Dalrazo.Bd.OleDb
 				.LuegoSi(!p_metodo.ReturnType.Equals(typeof(void)), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Propiedad("InvariantCulture", typeof(CultureInfo)), Expr.Texto($"<<< {p_nombreFuncion}() = {string.Format(v_descriptorResultado.FormatoLiteral, "{0}")}   // Tiempo transcurrido: {{1}}"), Expr.Array<object>(Expr.ComoReferencia(Expr.ComoValorNet(Expr.Propiedad(v_parametroResultado, "Value", typeof(IDataParameter)), v_descriptorResultado)), Expr.ComoReferencia(Expr.Propiedad(v_crono, "Elapsed", typeof(Stopwatch)))))))
 				.LuegoSi(p_metodo.ReturnType.Equals(typeof(void)), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expr.Llamada("Format", typeof(string), Expr.Texto($"<<< {p_nombreFuncion}()   // Tiempo transcurrido: {{0}}"), Expr.ComoReferencia(Expr.Propiedad(v_crono, "Elapsed", typeof(Stopwatch))))))
 				.Luego(Sentencia.Return(v_resultado)));
-
-			return v_metodoDinamico;
 		}
 
 		private static ParameterDirection ObtenerDireccionParametroBd(IParametro p_parametro)

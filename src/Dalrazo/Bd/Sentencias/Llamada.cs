@@ -23,15 +23,14 @@ namespace Dalrazo.Bd.Sentencias
 
         public void Generar(ILGenerator p_codigo)
         {
-            Type[] tipo_parametros;
+            Type[] tiposParametros;
             if (parametros == null)
-                tipo_parametros = Type.EmptyTypes;
+                tiposParametros = Type.EmptyTypes;
             else
-                tipo_parametros = parametros.Select(p_valor => p_valor.Tipo).ToArray();
+                tiposParametros = parametros.Select(p_valor => p_valor.Tipo).ToArray();
 
-            MethodInfo metodo = tipo.GetMethod(nombre, tipo_parametros);
-            ValorLlamada valor = new ValorLlamada(receptor, parametros, metodo);
-            valor.Obtener(p_codigo);
+            MethodInfo metodo = tipo.GetMethod(nombre, tiposParametros);
+            new ValorLlamada(receptor, parametros, metodo).Obtener(p_codigo);
 
             if (metodo.ReturnType != typeof(void))
                 p_codigo.Emit(OpCodes.Pop);
